@@ -66,6 +66,7 @@ public partial class RoleDeclarer : NetworkBehaviour
     private void Awake()
     {
         NetworkManager.Singleton.OnClientConnectedCallback += OnClientConnected;
+        NetworkManager.Singleton.OnClientDisconnectCallback += clientId => OnPlayerDisbanded((int)clientId);
     }
 
     private void OnClientConnected(ulong clientId)
@@ -214,7 +215,7 @@ public partial class RoleDeclarer : NetworkBehaviour
             }
             else
             {
-                if (i == playerCounts[gameIndex].blockCount[teamIndex])
+                if (i == playerCounts[gameIndex].blockCount[teamIndex] + optionalPlayerCounts[gameIndex].blockCount[teamIndex])
                 {
                     AddPlayerCountLabel(ref container, gameIndex, teamIndex, PlayerType.action);
                 }
