@@ -43,12 +43,13 @@ public class LobbyTests
     [Fact]
     public void LobbyDrawsEachTeamInItsColourWithHeadersAboveTheirSlots()
     {
-        Lobby lobby = new Lobby(new[] { "1,1,1,1/2,0,0,0" });
+        Lobby lobby = new Lobby(new[] { "1,1,1,1/2,0,0,0", "0,1,0,0" });
 
         VisualElement[] teams = lobby.document.rootVisualElement.Q("VersusSegment").Children().ToArray();
-        Assert.Equal(lobby.characterSpawner.teamColors.Take(2), teams.Select(team => team.style.backgroundColor.value));
+        Assert.Equal(lobby.characterSpawner.teamColors.Take(3), teams.Select(team => team.style.backgroundColor.value));
         Assert.Equal(new[] { "Team: 1", "Required: 1, Optional: 1", "CPU", "CPU", "Required: 1, Optional: 1", "CPU", "CPU", "Remove", "Add" }, Labels(teams[0]));
         Assert.Equal(new[] { "Team: 2", "Required: 2, Optional: 0", "CPU", "CPU" }, Labels(teams[1]));
+        Assert.Equal("Team: 3", Labels(teams[2]).First());
     }
 
     [Fact]

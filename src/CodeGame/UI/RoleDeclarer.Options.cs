@@ -55,6 +55,7 @@ public partial class RoleDeclarer
         {
             int lastOffered = playerCounts[gameIndex].blockCount[teamIndex] + optionalPlayerCounts[gameIndex].blockCount[teamIndex] + playerCounts[gameIndex].actionCount[teamIndex] + optionalPlayerCountsInc[gameIndex].actionCount[teamIndex] - 1;
             QueuePlayerIfFree(ref playerVersusProfileData[gameIndex][teamIndex][lastOffered]);
+            playerVersusProfileData[gameIndex][teamIndex][lastOffered].isIncluded = false;
             optionalPlayerCountsInc[gameIndex].actionCount[teamIndex]--;
         }
         CreateVersusProfileForeachTeam();

@@ -172,7 +172,7 @@ public partial class RoleDeclarer : NetworkBehaviour
     private void CreateVersusProfilesClientRpc(int gameIndex, int teamIndex, PlayerVersusProfileData[] profileData, Color[] teamColors)
     {
         VisualElement parent = m_root.Q(m_versusBox);
-        int teamNumber = gameIndex + teamIndex;
+        int teamNumber = gameTeamCount.Take(gameIndex).Sum() + teamIndex;
         Color teamColor = teamColors[teamNumber % teamColors.Length];
         VisualElement versusContainer = CreateStyledElement(m_versusContainerStyle, teamColor);
         VisualElement topDivider = CreateStyledElement(m_charcaterContainerDividerStyle);
@@ -364,14 +364,13 @@ public partial class RoleDeclarer : NetworkBehaviour
     {
         int gameIndex = eventData.gameIndex;
         int teamIndex = eventData.teamIndex;
-        int start = playerCounts[gameIndex].blockCount[teamIndex] - 1;
+        int start = playerCounts[gameIndex].blockCount[teamIndex];
         int end = start + optionalPlayerCounts[gameIndex].blockCount[teamIndex];
         if (playerType == PlayerType.action)
         {
             start = end + playerCounts[gameIndex].actionCount[teamIndex];
             end = start + optionalPlayerCounts[gameIndex].actionCount[teamIndex];
         }
-        end += 1;
         for (int i = start; i < end; i++)
         {
             if (!playerVersusProfileData[eventData.gameIndex][eventData.teamIndex][i].isIncluded)
