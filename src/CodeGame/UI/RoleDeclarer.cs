@@ -27,9 +27,9 @@ public partial class RoleDeclarer : NetworkBehaviour
     private const string m_versusBox = "VersusSegment";
 
     private const string m_versusContainerStyle = "versus-container";
-    private const string m_charcaterContainerStyle = "character-container";
+    private const string m_characterContainerStyle = "character-container";
     private const string m_profileLabelText = "profile-label-text";
-    private const string m_charcaterContainerDividerStyle = "divider-versus-container";
+    private const string m_characterContainerDividerStyle = "divider-versus-container";
     private const string m_versusProfileDividerStyle = "divider-versus-profile";
     private const string m_versusBlockProfileStyle = "block-versus-profile";
     private const string m_versusActionProfileStyle = "action-versus-profile";
@@ -175,9 +175,9 @@ public partial class RoleDeclarer : NetworkBehaviour
         int teamNumber = gameTeamCount.Take(gameIndex).Sum() + teamIndex;
         Color teamColor = teamColors[teamNumber % teamColors.Length];
         VisualElement versusContainer = CreateStyledElement(m_versusContainerStyle, teamColor);
-        VisualElement topDivider = CreateStyledElement(m_charcaterContainerDividerStyle);
-        VisualElement bottomDivider = CreateStyledElement(m_charcaterContainerDividerStyle);
-        VisualElement element = CreateStyledElement(m_charcaterContainerStyle);
+        VisualElement topDivider = CreateStyledElement(m_characterContainerDividerStyle);
+        VisualElement bottomDivider = CreateStyledElement(m_characterContainerDividerStyle);
+        VisualElement element = CreateStyledElement(m_characterContainerStyle);
         Label teamLabel = CreateStyledElement(m_profileLabelText, null, VisualElementType.Label) as Label;
         teamLabel.text = "Team: " + (teamNumber + 1);
         topDivider.Add(teamLabel);
@@ -286,7 +286,7 @@ public partial class RoleDeclarer : NetworkBehaviour
         }
         else
         {
-            AddTextLabel(button, m_charcaterContainerStyle, labelText);
+            AddTextLabel(button, m_characterContainerStyle, labelText);
         }
 
         container.Add(button);
