@@ -394,11 +394,11 @@ public partial class RoleDeclarer : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     private void SpawnPlayersServerRpc()
     {
-        clearUIClientRpc();
+        HideVersusContainerClientRpc();
     }
 
     [ClientRpc]
-    private void clearUIClientRpc()
+    private void HideVersusContainerClientRpc()
     {
         VisualElement versusContainer = m_root.Q(m_versusContainerName);
         versusContainer.style.display = DisplayStyle.None;
