@@ -66,7 +66,7 @@ public partial class RoleDeclarer : NetworkBehaviour
     private void Awake()
     {
         NetworkManager.Singleton.OnClientConnectedCallback += OnClientConnected;
-        NetworkManager.Singleton.OnClientDisconnectCallback += clientId => OnPlayerDisbanded((int)clientId);
+        NetworkManager.Singleton.OnClientDisconnectCallback += clientId => OnPlayerDisconnected((int)clientId);
     }
 
     private void OnClientConnected(ulong clientId)
@@ -354,7 +354,7 @@ public partial class RoleDeclarer : NetworkBehaviour
         }
     }
 
-    private void OnPlayerDisbanded(int playerID)
+    private void OnPlayerDisconnected(int playerID)
     {
         lastKnownPlayerIDs.Remove(playerID);
         CreateVersusProfileForeachTeam();
